@@ -1,0 +1,49 @@
+namespace ISOCraft.Model;
+
+// What the creator and the extractor share: one task at a time, stopped at its next file or buffer,
+// and exactly one finish status per task, raised while IsStopped still tells a stopped task.
+public abstract class ISOTask<TStatus>
+{
+    public event EventHandler<TStatus> OnStatusChangeListener;
+    public bool IsStopped { get; private set; } = true;
+
+    public void Stop() => IsStopped = true;
+
+    protected void Run(TStatus start, TStatus finish, Action work)
+    {
+        IsStopped = false;
+        OnStatusChangeListener?.Invoke(this, start);
+        try
+        {
+            work();
+        }
+        catch (Exception e)
+        {
+            // A failed task ends as a stopped one, so it is not reported as done.
+            if (e is not OperationCanceledException)
+                Console.Error.WriteLine(e);
+            IsStopped = true;
+        }
+        OnStatusChangeListener?.Invoke(this, finish);
+        IsStopped = true;
+    }
+
+    protected internal void CheckStopped()
+    {
+        if (IsStopped)
+            throw new OperationCanceledException();
+    }
+
+    protected void Copy(Stream from, Stream to, Action<long> onProgress)
+    {
+        var buffer = new byte[81920];
+        long position = 0;
+        int read;
+        while ((read = from.Read(buffer)) > 0)
+        {
+            CheckStopped();
+            to.Write(buffer, 0, read);
+            onProgress(position += read);
+        }
+    }
+}
