@@ -160,6 +160,7 @@ public class ISOCraftActivity : AppCompatActivity
 
         menu.Add(0, (int)Action.NEW_FOLDER, 0, GetString(Resource.String.NEW_FOLDER)).SetIcon(Resource.Drawable.add_folder).SetShowAsAction(ShowAsAction.Never);
         menu.Add(0, (int)Action.REMOVE_ALL, 0, GetString(Resource.String.REMOVE_ALL)).SetIcon(Resource.Drawable.delete_folder).SetShowAsAction(ShowAsAction.Never);
+        menu.Add(0, (int)Action.TOGGLE_VIEW, 0, GetString(Resource.String.TOGGLE_VIEW)).SetIcon(Resource.Drawable.ic_view_module).SetShowAsAction(ShowAsAction.Never);
         menu.Add(0, (int)Action.SETTINGS, 0, GetString(Resource.String.SETTINGS)).SetIcon(Resource.Drawable.ic_settings).SetShowAsAction(ShowAsAction.Never);
 
         menu.Add(0, (int)Action.LICENSE, 0, GetString(Resource.String.LICENSE)).SetIcon(Resource.Drawable.ic_copyright_black_24dp);
@@ -601,7 +602,7 @@ public class ISOCraftActivity : AppCompatActivity
                     SetupAds();
                     Help();
                 }
-                ActivityCommon.CheckNotificationPermissions(this);
+                CheckNotificationPermissions(this);
             },
             GetString(Resource.String.EXIT_APP),
             (object sender, DialogClickEventArgs args) =>
