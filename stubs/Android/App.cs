@@ -114,7 +114,7 @@ namespace Android.App
     {
         private static BlockingCollection<System.Action> queue;
         private static System.Threading.Thread ui;
-        private static int pending;
+        private static int pending, baseline;
         private static readonly Dictionary<IServiceConnection, Service> bound = new();
         internal static int Tasks;
         [ThreadStatic] internal static bool OnTask;
@@ -126,10 +126,13 @@ namespace Android.App
         public static List<string> Toasts { get; } = new();
         public static (Activity Activity, Intent Intent, int RequestCode)? Pick { get; internal set; }
         public static bool Ended => Activities.Count == 0;
+        // What the screen shows, as the launcher reads it; quiet waits until it stops changing.
+        public static Func<string> Screen { get; set; } = () => "";
 
         // Starts the app afresh: its settings live in the folder ANDROID_DATA_DIR names, or a new one.
         public static void Start(System.Type main, Intent intent)
         {
+            baseline = Busy();
             var q = queue = new();
             ui = new System.Threading.Thread(() => { foreach (var a in q.GetConsumingEnumerable()) a(); }) { IsBackground = true };
             ui.Start();
@@ -178,7 +181,8 @@ namespace Android.App
         }
 
         // Runs a user's action on the UI thread, then waits until the screen has stopped changing:
-        // nothing queued for the UI, no thumbnail or pool work, for a while. Running tasks go on.
+        // nothing queued for the UI, no thumbnail or pool work beyond what ran before the app started,
+        // and the same screen for a while, unless a task is running: it goes on.
         public static void Do(System.Action action)
         {
             Enqueue(action);
@@ -187,18 +191,24 @@ namespace Android.App
 
         public static void Quiet()
         {
-            int self = System.Threading.Thread.CurrentThread.IsThreadPoolThread ? 1 : 0, calm = 0;
-            long done = -1;
+            int calm = 0;
+            string last = null;
             while (calm < 6)
             {
                 System.Threading.Thread.Sleep(25);
-                ThreadPool.GetAvailableThreads(out int free, out _);
-                ThreadPool.GetMaxThreads(out int max, out _);
+                string now = Call(Screen);
                 bool still = pending == 0 && Java.Util.Concurrent.Executors.Active == 0 && ThreadPool.PendingWorkItemCount == 0
-                    && max - free <= self && ThreadPool.CompletedWorkItemCount == done;
-                done = ThreadPool.CompletedWorkItemCount;
+                    && Busy() <= baseline && (now == last || Tasks > 0);
+                last = now;
                 calm = still ? calm + 1 : 0;
             }
+        }
+
+        private static int Busy()
+        {
+            ThreadPool.GetAvailableThreads(out int free, out _);
+            ThreadPool.GetMaxThreads(out int max, out _);
+            return max - free;
         }
 
         public static void WaitTasks()

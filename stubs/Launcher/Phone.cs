@@ -25,6 +25,7 @@ public static class Phone
     // Starts the activity whose [Activity] has MainLauncher, with a VIEW intent on the file if one is given.
     public static void Start(string file)
     {
+        Device.Screen = () => Render() + Device.Toasts.Count;
         Type main = Assembly.Load("ISOCraft.Android").GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
         Device.Start(main, file == null ? new Intent(Intent.ActionMain)
             : new Intent(Intent.ActionView) { Data = Android.Net.Uri.Parse(new Uri(Path.GetFullPath(file)).AbsoluteUri) });
@@ -97,6 +98,17 @@ public static class Phone
 
     public static string Screen()
     {
+        var screen = new StringBuilder(Render());
+        lock (Device.Toasts)
+        {
+            Device.Toasts.ForEach(t => screen.Append($"toast: {t}\n"));
+            Device.Toasts.Clear();
+        }
+        return screen.ToString();
+    }
+
+    private static string Render()
+    {
         if (Device.Ended)
             return "(the app has closed)\n";
         Activity a = Device.Activities.Last();
@@ -116,11 +128,6 @@ public static class Phone
         if (Device.Pick is { } pick)
             screen.Append($"picker: {(pick.Intent.Action == Intent.ActionOpenDocumentTree ? "a folder" : pick.Intent.Extras[Intent.ExtraAllowMultiple] is true ? "files" : "a file")}"
                 + (pick.Intent.Extras.TryGetValue(Android.Provider.DocumentsContract.ExtraInitialUri, out var from) ? $", from {from}" : "") + "\n");
-        lock (Device.Toasts)
-        {
-            Device.Toasts.ForEach(t => screen.Append($"toast: {t}\n"));
-            Device.Toasts.Clear();
-        }
         return screen.ToString();
     }
 
