@@ -193,7 +193,7 @@ namespace Android.App
         {
             int calm = 0;
             string last = null;
-            while (calm < 6)
+            for (int tries = 0; calm < 6 && tries < 400; tries++)
             {
                 System.Threading.Thread.Sleep(25);
                 string now = Call(Screen);

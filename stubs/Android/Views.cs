@@ -9,7 +9,7 @@ using AndroidX.RecyclerView.Widget;
 
 namespace Android.Views
 {
-    public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
+    public enum ViewStates { Visible = 0, Gone = 8 }
 
     public enum ShowAsAction { Never = 0 }
 
