@@ -41,4 +41,17 @@ public class ISOExtractor : ISOTask<ISOExtractor.ExtractorStatus>
         }
         FilesExtracted++;
     }
+
+    private void Copy(Stream from, Stream to, Action<long> onProgress)
+    {
+        var buffer = new byte[81920];
+        long position = 0;
+        int read;
+        while ((read = from.Read(buffer)) > 0)
+        {
+            CheckStopped();
+            to.Write(buffer, 0, read);
+            onProgress(position += read);
+        }
+    }
 }

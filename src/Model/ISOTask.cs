@@ -28,22 +28,9 @@ public abstract class ISOTask<TStatus>
         IsStopped = true;
     }
 
-    protected internal void CheckStopped()
+    protected void CheckStopped()
     {
         if (IsStopped)
             throw new OperationCanceledException();
-    }
-
-    protected void Copy(Stream from, Stream to, Action<long> onProgress)
-    {
-        var buffer = new byte[81920];
-        long position = 0;
-        int read;
-        while ((read = from.Read(buffer)) > 0)
-        {
-            CheckStopped();
-            to.Write(buffer, 0, read);
-            onProgress(position += read);
-        }
     }
 }
