@@ -40,7 +40,7 @@ namespace ISOCraft.Android.Main
 		private Func<int, bool>? itemClicked;
 		private Activity activity;
 		private int lastPositionPressed = 0;
-		private int cacheSize = 0;
+		private static int cacheSize = 0;
 		private int itemLayout;
 
 		private class ThumbnailTask : Java.Util.LinkedList
@@ -460,7 +460,7 @@ namespace ISOCraft.Android.Main
 			if (bitmap != null)
 			{
 
-				cacheSize += bitmap.AllocationByteCount;
+				Interlocked.Add(ref cacheSize, bitmap.AllocationByteCount);
 			}
 
 
@@ -565,6 +565,7 @@ namespace ISOCraft.Android.Main
 		public static void ClearCache()
 		{
 
+			cacheSize = 0;
 			cache.Clear();
 
 		}

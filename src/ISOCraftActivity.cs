@@ -62,6 +62,7 @@ public class ISOCraftActivity : AppCompatActivity
     DocumentFile importDir;
     AndroidFile[] filesToImport;
     CancellationTokenSource tokenSource;
+    EventHandler<ISOCreator.EventFileProgressArgs> importProgress;
     ISOExtractor extractor;
 
     private readonly List<ISOFile> fileItemList = new();
@@ -499,15 +500,15 @@ public class ISOCraftActivity : AppCompatActivity
         };
     }
 
-    // The disk is closed in both branches before the rename. When overwrite was confirmed and the
-    // disk has a file behind it, that file is also deleted first.
+    // The disk is closed in both branches before the rename. When overwrite was confirmed, the
+    // existing file of that name in the output folder is also deleted first.
     private void RenameFile()
     {
-        if (overwrite && disk.Exists)
+        if (overwrite)
         {
-            var f = disk.GetDiskFile();
+            var f = creator.OutputDir.GetChild(disk.Filename);
             disk.Close();
-            f.Delete();
+            f?.Delete();
         }
         else
         {
@@ -1030,7 +1031,8 @@ public class ISOCraftActivity : AppCompatActivity
         int? filesToImport = null;
 
         UpdateProgress("", 0, 0, 0, 0);
-        creator.OnImportFileProgressChangeListener += (object sender, ISOCreator.EventFileProgressArgs e) =>
+        creator.OnImportFileProgressChangeListener -= importProgress;
+        creator.OnImportFileProgressChangeListener += importProgress = (object sender, ISOCreator.EventFileProgressArgs e) =>
         {
             string name = $"Importing: " + e.ISOFile.GetFormattedName();
             long current = e.Position;
@@ -1239,7 +1241,7 @@ public class ISOCraftActivity : AppCompatActivity
         {
             tokenSource.Cancel();
         }
-        tokenSource = new CancellationTokenSource();
+        CancellationTokenSource source = tokenSource = new CancellationTokenSource();
         CancellationToken ct = tokenSource.Token;
 
         Task.Run(() =>
@@ -1262,9 +1264,10 @@ public class ISOCraftActivity : AppCompatActivity
                     }
                 );
 
-                // These are reached only when the scan is not cancelled, so a cancelled scan
-                // leaves initSize false and the next call scans again.
-                tokenSource = null;
+                // These are reached only when the scan is not cancelled and no newer scan has
+                // started, so a cancelled scan leaves initSize false and the next call scans again.
+                if (Interlocked.CompareExchange(ref tokenSource, null, source) != source)
+                    return;
                 initSize = true;
                 updateSize(totalSize);
             }
@@ -1344,7 +1347,7 @@ public class ISOCraftActivity : AppCompatActivity
             }
             else
             {
-                return c1.Name.CompareTo(c2.GetFormattedName());
+                return c1.Name.CompareTo(c2.Name);
             }
         });
     }

@@ -118,6 +118,12 @@ public class JobTests
         Assert.Equal(new[] { "backup_of_my_files.iso" }, Directory.GetFiles(outDir).Select(Path.GetFileName));
         using (var reader = new CDReader(File.OpenRead(iso), true))
             Assert.False(reader.FileExists("b.doc"));
+
+        // Replacing a file of that name keeps the opened image it was saved from.
+        string opened = Path.Combine(Temp(), "backup_of_my_files.iso");
+        File.Copy(iso, opened);
+        Do("menu Open image", $"pick {opened}", "menu Save image", $"pick {outDir}", "button OK", "button Yes", "wait");
+        Assert.True(File.Exists(opened));
     }
 
     [Fact]
@@ -158,8 +164,9 @@ public class JobTests
         Do("menu Add files", "button Files", $"pick {src}/big.bin", "wait", "menu Save image", $"pick {outDir}", "type big");
         Assert.Contains("statusText: ", Do("button OK"));
         Assert.Contains("toast: Still working", Do("menu Add files"));
-        Assert.Contains("toast: Cancelling", Do("click cancelButton"));
-        Assert.Contains("toast: Cancelled", Do("wait"));
+        string cancelled = Do("click cancelButton", "wait");
+        Assert.Contains("toast: Cancelling", cancelled);
+        Assert.Contains("toast: Cancelled", cancelled);
         Assert.Empty(Directory.GetFiles(outDir));
     }
 
