@@ -4,16 +4,12 @@ namespace ISOCraft.Model;
 
 public class ISODisk
 {
-    private IFile diskFile;
     private Stream stream;
 
     public ISOFile RootDir { get; private set; } = new ISOFile((IFile)null, "", true);
     public string Filename { get; set; }
     public string VolumeLabel { get; set; }
-    public bool Exists => diskFile != null && diskFile.Exists();
     public int TotalFiles => RootDir.Files().Count();
-
-    public IFile GetDiskFile() => diskFile;
 
     public static ISODisk Open(IFile file, bool useJoliet)
     {
@@ -21,7 +17,7 @@ public class ISODisk
         try
         {
             var reader = new CDReader(stream, useJoliet);
-            var disk = new ISODisk { diskFile = file, stream = stream, Filename = file.Name, VolumeLabel = reader.VolumeLabel };
+            var disk = new ISODisk { stream = stream, Filename = file.Name, VolumeLabel = reader.VolumeLabel };
             Read(reader, "", disk.RootDir);
             return disk;
         }
