@@ -43,18 +43,18 @@ namespace ISOCraft.Android.Main
 		private static int cacheSize = 0;
 		private int itemLayout;
 
-		private class ThumbnailTask : Java.Util.LinkedList
+		private class ThumbnailTask : Java.Lang.Object
 		{
 
 			public ViewHolder viewHolder;
-			public ISOFile AndroidFile;
+			public ISOFile file;
 			public string tag;
 			public bool hasCache;
 
-			public ThumbnailTask(ViewHolder viewHolder, ISOFile AndroidFile, string tag, bool hasCache)
+			public ThumbnailTask(ViewHolder viewHolder, ISOFile file, string tag, bool hasCache)
 			{
 				this.viewHolder = viewHolder;
-				this.AndroidFile = AndroidFile;
+				this.file = file;
 				this.tag = tag;
 				this.hasCache = hasCache;
 			}
@@ -89,7 +89,7 @@ namespace ISOCraft.Android.Main
 
 			ISOFile file = null;
 			string? tag = null;
-			bool hasChache = false;
+			bool hasCache = false;
 
 			try
 			{
@@ -148,7 +148,7 @@ namespace ISOCraft.Android.Main
 					UpdateFileIcon(viewHolder, extension);  // set icon while loading
 
 
-					hasChache = UpdateIconFromCache(viewHolder, tag, extension);
+					hasCache = UpdateIconFromCache(viewHolder, tag, extension);
 
 
 				}
@@ -169,7 +169,7 @@ namespace ISOCraft.Android.Main
 			// scrolling only the most recently bound rows get loaded. Each submitted job takes the
 			// front task, not necessarily the one it was queued with; jobs that find the deque
 			// empty do nothing.
-			thumbnailTasks.AddFirst(new ThumbnailTask(viewHolder, file, tag, hasChache));
+			thumbnailTasks.AddFirst(new ThumbnailTask(viewHolder, file, tag, hasCache));
 
 			while (thumbnailTasks.Size() > 15)
 			{
@@ -196,7 +196,7 @@ namespace ISOCraft.Android.Main
 						ThumbnailTask task = (ThumbnailTask)thumbnailTasks.RemoveFirst();
 
 
-						UpdateAttributes(task.viewHolder, task.AndroidFile, task.tag);
+						UpdateAttributes(task.viewHolder, task.file, task.tag);
 
 
 						// A cache hit, including a cached null, already set the icon during
@@ -204,10 +204,10 @@ namespace ISOCraft.Android.Main
 						if (!task.hasCache)
 						{
 
-							if (task.tag != null && !task.AndroidFile.IsDirectory)
+							if (task.tag != null && !task.file.IsDirectory)
 							{
 
-								UpdateThumbnail(task.viewHolder, task.AndroidFile, task.tag);
+								UpdateThumbnail(task.viewHolder, task.file, task.tag);
 
 							}
 						}
@@ -341,16 +341,16 @@ namespace ISOCraft.Android.Main
 			return global::Android.Graphics.Color.ParseColor("#" + builder.ToString().Substring(0, 6));
 		}
 
-		private void UpdateThumbnail(ViewHolder viewHolder, ISOFile AndroidFile, string tag)
+		private void UpdateThumbnail(ViewHolder viewHolder, ISOFile file, string tag)
 		{
 
 			global::Android.Graphics.Bitmap? bitmap = null;
-			string ext = FileUtils.GetExtensionFromFileName(AndroidFile.Name).ToLower();
+			string ext = FileUtils.GetExtensionFromFileName(file.Name).ToLower();
 
 			try
 			{
 
-				bitmap = GetFileThumbnail(AndroidFile);
+				bitmap = GetFileThumbnail(file);
 
 			}
 			catch (System.Exception e)
@@ -414,14 +414,14 @@ namespace ISOCraft.Android.Main
 			cache.Clear();
 		}
 
-		private global::Android.Graphics.Bitmap? GetFileThumbnail(ISOFile AndroidFile)
+		private global::Android.Graphics.Bitmap? GetFileThumbnail(ISOFile file)
 		{
 
-			string path = AndroidFile.Path;
+			string path = file.Path;
 
 			global::Android.Graphics.Bitmap? bitmap = null;
 
-			string extension = FileUtils.GetExtensionFromFileName(AndroidFile.Name).ToLower();
+			string extension = FileUtils.GetExtensionFromFileName(file.Name).ToLower();
 
 			// With thumbnails turned off, or for other extensions, null is cached and the file
 			// icon stays.
@@ -431,13 +431,13 @@ namespace ISOCraft.Android.Main
 				if (extension.Equals("mp4"))
 				{
 
-					bitmap = Thumbnails.GetVideoThumbnail(AndroidFile);
+					bitmap = Thumbnails.GetVideoThumbnail(file);
 
 				}
 				else if (extension.Equals("png") || extension.Equals("jpg") || extension.Equals("bmp") || extension.Equals("webp") || extension.Equals("gif"))
 				{
 
-					bitmap = Thumbnails.GetImageThumbnail(AndroidFile);
+					bitmap = Thumbnails.GetImageThumbnail(file);
 
 
 				}

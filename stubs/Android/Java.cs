@@ -70,13 +70,6 @@ namespace Java.Lang.Reflect
     }
 }
 
-namespace Java.Util
-{
-    public class LinkedList : Java.Lang.Object
-    {
-    }
-}
-
 namespace Java.Util.Concurrent
 {
     using Java.Lang;
