@@ -19,7 +19,6 @@ using System.ComponentModel;
 using System.Threading;
 using System.Threading.Tasks;
 using static ISOCraft.Android.Src.Main.ISOCraftService;
-using String = System.String;
 
 namespace ISOCraft.Android.Main;
 
@@ -301,7 +300,7 @@ public class ISOCraftActivity : AppCompatActivity
 
         extractor.OnExtractFileProgressChangeListener += (s, e) =>
         {
-            string name = $"Extracting: " + e.ISOFile.GetFormattedName();
+            string name = "Extracting: " + e.ISOFile.GetFormattedName();
             long current = e.Position;
             long total = e.Length;
 
@@ -671,7 +670,6 @@ public class ISOCraftActivity : AppCompatActivity
         {
             return;
         }
-        String filename = ifile.Path;
         CurrDir.Delete(ifile);
         if (fileItemList.Contains(ifile))
         {
@@ -818,7 +816,7 @@ public class ISOCraftActivity : AppCompatActivity
     {
 
         // Notification permission only needs a runtime request from API level 33 onward.
-        if ((int)global::Android.OS.Build.VERSION.SdkInt >= 33 && AndroidX.Core.Content.PermissionChecker.CheckSelfPermission(activity, global::Android.Manifest.Permission.PostNotifications) != (int)Permission.Granted)
+        if (global::Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Tiramisu && AndroidX.Core.Content.PermissionChecker.CheckSelfPermission(activity, global::Android.Manifest.Permission.PostNotifications) != (int)Permission.Granted)
         {
             if (AndroidX.Core.App.ActivityCompat.ShouldShowRequestPermissionRationale(activity,
                 global::Android.Manifest.Permission.PostNotifications))
@@ -982,7 +980,7 @@ public class ISOCraftActivity : AppCompatActivity
 
         creator.OnStagingFileProgressChangeListener += (object sender, ISOCreator.EventFileProgressArgs e) =>
         {
-            string name = $"Staging: " + e.ISOFile.GetFormattedName();
+            string name = "Staging: " + e.ISOFile.GetFormattedName();
             long current = e.Position;
             long total = e.Length;
             int fp = creator.FilesStaged;
@@ -995,7 +993,7 @@ public class ISOCraftActivity : AppCompatActivity
 
         creator.OnExportFileProgressChangeListener += (object sender, ISOCreator.EventFileProgressArgs e) =>
         {
-            string name = $"Writing: " + e.ISOFile.GetFormattedName();
+            string name = "Writing: " + e.ISOFile.GetFormattedName();
             long current = e.Position;
             long total = e.Length;
             int fp = creator.FilesExported;
@@ -1034,7 +1032,7 @@ public class ISOCraftActivity : AppCompatActivity
         creator.OnImportFileProgressChangeListener -= importProgress;
         creator.OnImportFileProgressChangeListener += importProgress = (object sender, ISOCreator.EventFileProgressArgs e) =>
         {
-            string name = $"Importing: " + e.ISOFile.GetFormattedName();
+            string name = "Importing: " + e.ISOFile.GetFormattedName();
             long current = e.Position;
             long total = e.Length;
             int fp = creator.FilesImported;

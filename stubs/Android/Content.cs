@@ -159,7 +159,7 @@ namespace Android.OS
     {
     }
 
-    public enum BuildVersionCodes { UpsideDownCake = 34 }
+    public enum BuildVersionCodes { Tiramisu = 33, UpsideDownCake = 34 }
 
     public static class Build
     {
