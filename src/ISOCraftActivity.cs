@@ -1240,7 +1240,7 @@ public class ISOCraftActivity : AppCompatActivity
             tokenSource.Cancel();
         }
         CancellationTokenSource source = tokenSource = new CancellationTokenSource();
-        CancellationToken ct = tokenSource.Token;
+        CancellationToken ct = source.Token;
 
         Task.Run(() =>
         {
